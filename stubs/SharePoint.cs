@@ -37,9 +37,14 @@ namespace Microsoft.SharePoint
             get { return new SPContext(); }
         }
 
+        public SPSite Site
+        {
+            get { return new SPSite(HttpContext.Current.Request.Url.AbsoluteUri); }
+        }
+
         public SPWeb Web
         {
-            get { return new SPWeb(HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/'), HttpRuntime.AppDomainAppPath); }
+            get { return this.Site.OpenWeb(); }
         }
 
         public SPFormContext FormContext
@@ -62,6 +67,13 @@ namespace Microsoft.SharePoint
             return new SPWeb(new Uri(this.url).GetLeftPart(UriPartial.Authority) + HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/'), HttpRuntime.AppDomainAppPath);
         }
 
+        /// <summary>A subsite: the folder of that name in the site's folder.</summary>
+        public SPWeb OpenWeb(string strUrl)
+        {
+            SPWeb root = this.OpenWeb();
+            return new SPWeb(root.Url + "/" + strUrl, Path.Combine(root.Folder, strUrl));
+        }
+
         public void Dispose()
         {
         }
@@ -69,15 +81,20 @@ namespace Microsoft.SharePoint
 
     public class SPWeb : IDisposable
     {
-        private string folder;
-
         internal SPWeb(string url, string folder)
         {
             this.Url = url;
-            this.folder = folder;
+            this.Folder = folder;
         }
 
         public string Url { get; private set; }
+
+        internal string Folder { get; private set; }
+
+        public SPListCollection Lists
+        {
+            get { return new SPListCollection(this); }
+        }
 
         public CultureInfo Locale
         {
@@ -95,11 +112,67 @@ namespace Microsoft.SharePoint
         public SPFile GetFile(string url)
         {
             string path = new Uri(new Uri(this.Url + "/"), url).AbsolutePath.Substring(HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/').Length);
-            return new SPFile(Path.Combine(this.folder, Uri.UnescapeDataString(path).TrimStart('/')));
+            return new SPFile(Path.Combine(this.Folder, Uri.UnescapeDataString(path).TrimStart('/')));
         }
 
         public void Dispose()
         {
+        }
+    }
+
+    public class SPListCollection
+    {
+        private SPWeb web;
+
+        internal SPListCollection(SPWeb web)
+        {
+            this.web = web;
+        }
+
+        /// <summary>The list of that title, read from the web's Lists/{title}.txt, or null when there is none.</summary>
+        public SPList TryGetList(string strListName)
+        {
+            string path = Path.Combine(this.web.Folder, "Lists", strListName + ".txt");
+            if (!File.Exists(path))
+                return null;
+            return new SPList(this.web, strListName, path);
+        }
+    }
+
+    /// <summary>A list whose items are the lines of a tab-separated file after its header line of column names.</summary>
+    public class SPList
+    {
+        private SPWeb web;
+        private string title;
+        private string path;
+
+        internal SPList(SPWeb web, string title, string path)
+        {
+            this.web = web;
+            this.title = title;
+            this.path = path;
+        }
+
+        public int ItemCount
+        {
+            get
+            {
+                int count = 0;
+                foreach (string line in File.ReadAllLines(this.path))
+                    if (line.Trim() != "")
+                        count++;
+                return Math.Max(count - 1, 0);
+            }
+        }
+
+        public string DefaultNewFormUrl
+        {
+            get { return this.web.Url + "/Lists/" + this.title + "/NewForm.aspx"; }
+        }
+
+        public bool DoesUserHavePermissions(SPBasePermissions permissionMask)
+        {
+            return this.web.DoesUserHavePermissions(permissionMask);
         }
     }
 

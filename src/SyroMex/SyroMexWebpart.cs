@@ -961,6 +961,21 @@ namespace SyroMex
                     this.dmp = this.dmp+"<li>UsesID="+this.usesID;
             }
 
+            // calendar list: may the user add items, its new form, its number of items
+            this.listName = _ListName;
+            SPWeb listWeb = SPContext.Current.Web;
+            if (!string.IsNullOrEmpty(_SiteName))
+                listWeb = SPContext.Current.Site.OpenWeb(_SiteName);
+            SPList list = listWeb.Lists.TryGetList(this.listName);
+            if (list != null) {
+                this.isListAuthor = list.DoesUserHavePermissions(SPBasePermissions.AddListItems);
+                this.newItemURL = list.DefaultNewFormUrl;
+                this.nbrListItems = list.ItemCount;
+                this.totalItemCount = this.nbrListItems;
+                if (_NbrItems > 0 && this.totalItemCount > _NbrItems)
+                    this.totalItemCount = _NbrItems;
+            }
+
             // optional paging
             this.pageSize = _PageSize;
             if (HttpContext.Current.Request.QueryString["pagesize"] != null)

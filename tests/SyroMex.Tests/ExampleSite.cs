@@ -47,8 +47,10 @@ namespace SyroMex.Tests
         public string PostBack(string query, string page, string target, string argument, params string[] fields)
         {
             Dictionary<string, string> form = new Dictionary<string, string>();
-            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-                form[hidden.Groups[1].Value] = System.Net.WebUtility.HtmlDecode(hidden.Groups[2].Value);
+            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\"[^>]*>")) {
+                Match value = Regex.Match(hidden.Value, " value=\"([^\"]*)\"");
+                form[Regex.Match(hidden.Value, " name=\"([^\"]*)\"").Groups[1].Value] = System.Net.WebUtility.HtmlDecode(value.Groups[1].Value);
+            }
             form["__EVENTTARGET"] = target;
             form["__EVENTARGUMENT"] = argument;
             for (int i = 0; i + 1 < fields.Length; i += 2)
