@@ -1,8 +1,9 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace SyroMex.Tests
 {
-    /// <summary>One short test a job of ../shared/jobs.md, through the example page.</summary>
+    /// <summary>One short test a job of ../shared/jobs.md, through the example page, then the rules they rest on.</summary>
     [Collection("example")]
     public class JobTests
     {
@@ -28,6 +29,67 @@ namespace SyroMex.Tests
         }
 
         [Fact]
+        public void J2_DisablesThePart()
+        {
+            Assert.Contains("<div id=\"EventManager\" class=\"\"></div>", this.site.Get("?AEdisabled=1"));
+        }
+
+        [Fact]
+        public void J3_TakesOptions()
+        {
+            string page = this.site.Get("?aetrace=1&options=header=<h2>Hi</h2>|empty|wpclass=Mine|css=.x{color:red}");
+            Assert.Contains("<div id=\"EventManager\" class=\"Mine\"><h2>Hi</h2>", page);
+            Assert.Contains("<li>Option empty=<li>", page);
+            Assert.Matches("<style>\\.AELIbody [^<]*\\.x\\{color:red\\}", page);
+        }
+
+        [Fact]
+        public void J4_ShowsTheSearchBoxAndPostsItBack()
+        {
+            string query = "?aetrace=1&searchbox=Title;@Category;%23EventDate&Title=abc";
+            string page = this.site.Get(query);
+            Assert.Contains("<table class=AELIsearch", page);
+            Assert.Contains("<input type=\"text\" value=\"abc\"", page);
+            Assert.Contains("<select name=\"EventManager$AELIcombo1\"", page);
+            Assert.Contains("<input type=\"date\" id=\"EventManager_AELIEventManagerdtc2\"", page);
+            Assert.Contains("<input type=\"submit\" name=\"EventManager$FilterButton\" value=\" Search \"", page);
+            Assert.Contains("<li>FilterButtonClicked", this.site.PostBack(query, page, "", "", "EventManager$FilterButton", " Search "));
+            Assert.DoesNotContain("AELIsearch", this.site.Get("?searchbox="));
+        }
+
+        [Fact]
+        public void SearchBoxSyntax_TitleCaptionDefaultWidthHiddenAndNoBlank()
+        {
+            string page = this.site.Get("?searchbox=Title|Event title=Party:120;@Category/noblank;$Free/title=Find events");
+            Assert.Contains("<p class=AELIsearch style='padding:3px;margin-top:5px;margin-bottom:4px;text-align:right'><span class=AELItitle style='float:left;font-size:17px'>Find events</span>", page);
+            Assert.Contains("<span>Event title:&nbsp;</span><input type=\"text\" value=\"Party\"", page);
+            Assert.Contains("style=\"width:120px;\"", page);
+            Assert.Contains("<span>&nbsp;&nbsp;Category:&nbsp;</span><select", page);
+            Assert.DoesNotContain("Free:", page);
+        }
+
+        [Fact]
+        public void J5_FiltersTheItemFromTheUrl()
+        {
+            Assert.Contains("<li>UsesID=True", this.site.Get("?aetrace=1&searchbox=ID={id}&ID=7"));
+            string page = this.site.Get("?aetrace=1&searchbox=Category={cat}&cat=Social");
+            Assert.Contains("<li>listID=Social<li>UsesID=True", page);
+            Assert.Contains("<li>listID=Default.aspx?", this.site.Get("?aetrace=1&searchbox=Category={url1}"));
+        }
+
+        [Fact]
+        public void J6_ShowsViewTabsAndMarksTheClickedOne()
+        {
+            string page = this.site.Get("?view=A;B|Caption B");
+            Assert.Contains("<td id='AELItabEventManager_A'", page);
+            Assert.Contains("__doPostBack('EventManager', 'AELITab_B');javascript:return false;\">Caption B</td>", page);
+            Assert.DoesNotContain("#AELItabEventManager_B {background:#0078d7", page);
+            page = this.site.PostBack("?view=A;B|Caption B", page, "EventManager", "AELITab_B");
+            Assert.Contains("#AELItabEventManager_B {background:#0078d7 !important;color:white !important}", page);
+            Assert.Contains("#AELItabEventManager_A {background:#0078d7", this.site.Get("?view=A;B&tab=A"));
+        }
+
+        [Fact]
         public void J7_PagesThroughTheCalendar()
         {
             string page = this.site.Get("?pagesize=2");
@@ -44,13 +106,97 @@ namespace SyroMex.Tests
         }
 
         [Fact]
+        public void J8_ReadsTheTemplateFile()
+        {
+            string page = this.site.Get("?aetrace=1&template=http://127.0.0.1:8080/testdata/template.txt");
+            Assert.Contains("TEMPLATE=<b>{Title}</b> [update]", page);
+            Assert.Contains("<script language='javascript' src='/_layouts/15/images/SyroMex/AEUpdate.js'></script>", page);
+            Assert.Contains("Template File not found: \\Features\\SyroMex\\nothere.txt", this.site.Get("?template=nothere.txt"));
+        }
+
+        [Fact]
+        public void J9_OffersTheTemplateEditor()
+        {
+            string page = this.site.Get("");
+            Assert.Matches("function saveAEEditTemplateDialog\\d+\\(prop\\) \\{\\n  var rc = 'AELIEventManager' \\+ document.getElementById\\('AELStex'\\).value;", page);
+            Assert.Matches("onclick=\"javascript:openAEEditTemplateDialog\\d+\\('<textarea id=squotAELStexsquot[^\"]*\\{Title\\}[^\"]*','Edit Template','Template'\\);\" href='#'>", page);
+            Assert.Contains("&nbsp;Edit Template</a>", page);
+        }
+
+        [Fact]
         public void J10_AddsANewItem()
         {
             string page = this.site.Get("");
             Assert.Contains("showModalDialog({url:'http://127.0.0.1:8080/Lists/AEEvents/NewForm.aspx', title:'Add new event'", page);
             Assert.Contains("&nbsp;Add new event..</a>", page);
             Assert.DoesNotContain("ms-addnew", this.site.Get("?addnew=no"));
-            Assert.Contains("&nbsp;New meeting..</a>", this.site.Get("?options=addnew=New%20meeting"));
+            Assert.Contains("&nbsp;New meeting..</a>", this.site.Get("?options=addnew=New meeting"));
+        }
+
+        [Fact]
+        public void J11_ReloadsThePage()
+        {
+            Assert.Matches("setTimeout\\(\"AELIpageReload\\d+\\(\\);\",30000\\);", this.site.Get("?options=refresh=30"));
+        }
+
+        [Fact]
+        public void J12_SizesTheParentFrame()
+        {
+            Assert.Contains("window.parent.document.getElementById('AEIF_x\\u0027y').height='500'", this.site.Get("?ifr=x'y&h=500"));
+            Assert.Contains("window.parent.document.getElementById('AEIF_NAME').height = ifh", this.site.Get("?ifr=NAME"));
+        }
+
+        [Fact]
+        public void J13_ShowsTheEvaluationNoticeAsATile()
+        {
+            Assert.Contains("Evaluation Version", this.site.Get("?wp=1"));
+            Assert.DoesNotContain("Evaluation Version", this.site.Get(""));
+        }
+
+        [Fact]
+        public void J14_Traces()
+        {
+            Assert.Contains("<ul style='font:8pt Consolas;color:black;background-color:#ffffcc;padding-left:1.5em;text-align:left;clear:both'><li>", this.site.Get("?aetrace=1"));
+            string page = this.site.Get("?options=trace=2");
+            Assert.Contains("<li>Version=1.0.19<li>SP Version=16|", page);
+            Assert.DoesNotContain("<li>Version=1.0.19", this.site.Get(""));
+        }
+
+        [Fact]
+        public void J15_ReceivesTheConnectedField()
+        {
+            Assert.Contains("<li>Value received=hello", this.site.Get("?aetrace=1&field=hello"));
+        }
+
+        [Fact]
+        public void J16_GivesTheFilterProviderItsParameters()
+        {
+            string page = this.site.Get("");
+            Assert.Equal(20, Regex.Matches(page, "<li>Filter Value \\{\\d+\\}</li>").Count);
+            Assert.Contains("<li>Filter Value {1}</li>", page);
+            Assert.Contains("<li>Filter Value {20}</li>", page);
+        }
+
+        [Fact]
+        public void J17_ShowsTheEditorPart()
+        {
+            string page = this.site.Get("");
+            Assert.Contains("<div id=\"EventManager_editorPart\" class=\"ToolPane\">Event Manager<br>&copy; 2025", page);
+            Assert.Contains("<span style='color:gray'>Version 1.0.19</span>&nbsp;<a href='http://www.vendor.example/apps/page.asp?Q=5852' target=_blank>(Details..)</a></div>", page);
+        }
+
+        [Fact]
+        public void J18_ShowsTabsByColumn()
+        {
+            string page = this.site.Get("?options=tabs=Category|tabcolor=red|tableheader=A;B");
+            Assert.Matches("<div class='tabsetAELI\\d+'><div class='tab-panelsAELI\\d+'></div></div>", page);
+            Assert.Matches("\\.tabsetAELI\\d+ > input:checked \\+ label \\{[^}]*background:red;color:inherit\\}", page);
+        }
+
+        [Fact]
+        public void J19_LocalizesTheSearchButton()
+        {
+            Assert.Contains("value=\" Suchen \"", this.site.Get("?localization=Suchen;Abmelden&searchbox=Title;Location"));
         }
     }
 }
