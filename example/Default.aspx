@@ -23,7 +23,7 @@
 
     private void RenderZone(HtmlTextWriter writer, Control zone)
     {
-        writer.Write("<div id=\"" + this.EventManager.ClientID + "\" class=\"" + this.EventManager.CssClass + "\">");
+        writer.Write("<div id=\"" + this.EventManager.ClientID + "\" class=\"" + HttpUtility.HtmlAttributeEncode(this.EventManager.CssClass) + "\">");
         renderContents.Invoke(this.EventManager, new object[] { writer });
         writer.Write("</div>");
     }

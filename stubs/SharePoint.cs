@@ -112,7 +112,9 @@ namespace Microsoft.SharePoint
         public SPFile GetFile(string url)
         {
             string path = new Uri(new Uri(this.Url + "/"), url).AbsolutePath.Substring(HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/').Length);
-            return new SPFile(Path.Combine(this.Folder, Uri.UnescapeDataString(path).TrimStart('/')));
+            string file = Path.GetFullPath(Path.Combine(this.Folder, Uri.UnescapeDataString(path).TrimStart('/').Replace('\\', '/')));
+            // A file of the web lies in its folder; any other path names no file of it.
+            return new SPFile(file.StartsWith(Path.GetFullPath(this.Folder)) ? file : "");
         }
 
         public void Dispose()

@@ -228,7 +228,7 @@ namespace SyroMex
         private static int listItemsInstanceCounter = 0;
         private bool trace = false;
         private string[] sFilter;
-        private System.Web.UI.WebControls.TextBox[] tbox = new TextBox[10];
+        private System.Web.UI.WebControls.TextBox[] tbox = new TextBox[20];
         private System.Web.UI.WebControls.DropDownList[] combo = new DropDownList[20];
         private System.Collections.ArrayList comboValues = new System.Collections.ArrayList();
         private bool[] comboIsLookup = new bool[20];
@@ -361,7 +361,7 @@ namespace SyroMex
         {
             if (objField != null) {
                 this.myConnField = (string)objField;
-                this.dmp = this.dmp + "<li>Value received=" + this.myConnField;
+                this.dmp = this.dmp + "<li>Value received=" + HttpUtility.HtmlEncode(this.myConnField);
             }
         }
         [ConnectionConsumer("Field")]
@@ -514,7 +514,8 @@ namespace SyroMex
                         myCSS = value;
                         break;
                     case "header":
-                        this.wpHeader = value;
+                        // the Options property's header is markup; one from the query string is text
+                        this.wpHeader = options == _Options ? value : HttpUtility.HtmlEncode(value);
                         break;
                     case "removelinks":
                         this.removeLinks = value=="1";
@@ -624,7 +625,7 @@ namespace SyroMex
                             this.trace = true;
                         break;
                 }
-                this.dmp += "<li>Option "+key+"="+value;
+                this.dmp += "<li>Option "+HttpUtility.HtmlEncode(key)+"="+HttpUtility.HtmlEncode(value);
             }
 
             if (this.trace)  {
@@ -685,7 +686,7 @@ namespace SyroMex
                             }
                         }
                     } catch (Exception exc) {
-                        lit += "<br>"+this.template+" File Error:<br>" + exc.Message;
+                        lit += "<br>"+HttpUtility.HtmlEncode(this.template)+" File Error:<br>" + HttpUtility.HtmlEncode(exc.Message);
                     }
                 } else {
                     string layoutsPath = HttpContext.Current.Server.MapPath("~\\_layouts");
@@ -693,8 +694,8 @@ namespace SyroMex
                     string templateLocation = layoutsPath.Substring(0,i) + "\\Features\\SyroMex\\" + this.template;
 
                     if (this.trace)
-                        this.dmp =  this.dmp+ "<li>TemplatePath="+templateLocation;
-                    if (System.IO.File.Exists(templateLocation))
+                        this.dmp =  this.dmp+ "<li>TemplatePath="+HttpUtility.HtmlEncode(templateLocation);
+                    if (System.IO.File.Exists(templateLocation) && Array.IndexOf(this.template.Split('/', '\\'), "..") < 0)
                     {
                         this.template = "";
                         try
@@ -709,12 +710,12 @@ namespace SyroMex
                         }
                         catch (Exception exc)
                         {
-                            lit += "<br>"+templateLocation+" Error:"+exc.Message;
+                            lit += "<br>"+HttpUtility.HtmlEncode(templateLocation)+" Error:"+HttpUtility.HtmlEncode(exc.Message);
                         }
                     }
                     else
                     {
-                        this.lit = this.lit + "<br>Template File not found: " + templateLocation;
+                        this.lit = this.lit + "<br>Template File not found: " + HttpUtility.HtmlEncode(templateLocation);
                         this.template = "";
                     }
                 }
@@ -737,14 +738,14 @@ namespace SyroMex
                     {
                         string vname = this.Vnames[s];
                         if (this.trace)
-                            this.dmp +="<li>ViewTab="+vname;
+                            this.dmp +="<li>ViewTab="+HttpUtility.HtmlEncode(vname);
                         int vi = this.Vnames[s].IndexOf('|');
                         if (vi >0) {
                             this.Vnames[s] = vname.Substring(0,vi);
                             vname = vname.Substring(vi+1);
                         }
-                        string post = " ONCLICK=\"javascript:__doPostBack('"+this.ID+"', 'AELITab_"+this.Vnames[s]+"');javascript:return false;\"";
-                        this.viewTabs = this.viewTabs + "<td id='AELItab"+this.ID+"_"+Vnames[s].Replace(" ","").Replace(".","").Replace(":","_")+"' title='select View..' class=AELITab style='"+this.tabCss+"'"+post+">"+vname+"</td>";
+                        string post = " ONCLICK=\"javascript:__doPostBack('"+this.ID+"', 'AELITab_"+HttpUtility.HtmlAttributeEncode(SPHttpUtility.EcmaScriptStringLiteralEncode(this.Vnames[s]))+"');javascript:return false;\"";
+                        this.viewTabs = this.viewTabs + "<td id='AELItab"+this.ID+"_"+HttpUtility.HtmlAttributeEncode(Vnames[s].Replace(" ","").Replace(".","").Replace(":","_"))+"' title='select View..' class=AELITab style='"+this.tabCss+"'"+post+">"+HttpUtility.HtmlEncode(vname)+"</td>";
                     }
                 }
             }
@@ -784,7 +785,7 @@ namespace SyroMex
                         this.listID = HttpContext.Current.Request.QueryString[urlItem];
                     }
                     if (this.trace)
-                        this.dmp = this.dmp+"<li>listID="+this.listID;
+                        this.dmp = this.dmp+"<li>listID="+HttpUtility.HtmlEncode(this.listID);
                     usesID = true;
                 } else {
 
@@ -800,7 +801,7 @@ namespace SyroMex
                         custFilt = "padding:3px;margin-top:5px;margin-bottom:4px";
                     if (!string.IsNullOrEmpty(title)) {
                        custFilt += ";text-align:right";
-                       title = "<span class=AELItitle style='float:left;font-size:17px'>"+title+"</span>";
+                       title = "<span class=AELItitle style='float:left;font-size:17px'>"+HttpUtility.HtmlEncode(title)+"</span>";
                     }
                     if (isPipe)
                         this.Controls.Add(new LiteralControl("<table class=AELIsearch border=0 style='"+custFilt+"'><tr>"));
@@ -849,7 +850,7 @@ namespace SyroMex
                         }
 
                         if (this.trace)
-                            this.dmp += "<li>"+s+"|"+dEmbed;
+                            this.dmp += "<li>"+HttpUtility.HtmlEncode(s)+"|"+HttpUtility.HtmlEncode(dEmbed);
                         string title2 = s;
                         if (title2.Contains("|")) {
                             int p = title2.IndexOf("|");
@@ -865,7 +866,7 @@ namespace SyroMex
                             title2 = "Last Name";
                         if (title2.StartsWith("@") || title2.StartsWith("#"))
                             title2 = title2.Substring(1);
-                        lab.Text = lab.Text + title2 + ":&nbsp;";
+                        lab.Text = lab.Text + HttpUtility.HtmlEncode(title2) + ":&nbsp;";
                         if (!s.StartsWith("$"))
                             this.Controls.Add(lab);
                         if (isPipe)
@@ -1029,11 +1030,11 @@ namespace SyroMex
                 string eventTarget = HttpContext.Current.Request["__EVENTTARGET"];
                 string eventArg = HttpContext.Current.Request["__EVENTARGUMENT"];
                 if (this.trace)
-                    this.dmp += "<li>EventTar="+eventTarget+"|"+eventArg;
-                if (eventArg.StartsWith(this.webPartID)) {
+                    this.dmp += "<li>EventTar="+HttpUtility.HtmlEncode(eventTarget)+"|"+HttpUtility.HtmlEncode(eventArg);
+                if (!string.IsNullOrEmpty(eventArg) && eventArg.StartsWith(this.webPartID)) {
                     string prop = eventTarget.Substring(85);
                     if (this.trace)
-                        this.dmp = this.dmp + "<br>..updating:" +prop;
+                        this.dmp = this.dmp + "<br>..updating:" +HttpUtility.HtmlEncode(prop);
                     string val = eventArg.Substring(this.webPartID.Length);
                     val = val.Replace(Environment.NewLine,"´");
                     if (prop=="Template") {
@@ -1048,7 +1049,7 @@ namespace SyroMex
                     this.selViewName = eventArg.Substring(8);
                     this.ViewState[this.tabViewState] = this.selViewName;
                     if (this.trace)
-                        this.dmp +="<li>selViewName="+this.selViewName;
+                        this.dmp +="<li>selViewName="+HttpUtility.HtmlEncode(this.selViewName);
                 }
             } else {
                 if (HttpContext.Current.Request.QueryString["tab"] != null) {
@@ -1074,7 +1075,7 @@ namespace SyroMex
                 if (!cssCode.Contains("{")) {
                     cssCode = "."+this.webPartID+" {"+cssCode+"}";
                 }
-                writer.Write("<style>"+cssCode+"</style>");
+                writer.Write("<style>"+cssCode.Replace("</","<\\/")+"</style>");
             }
 
             if (!string.IsNullOrEmpty(this.wpHeader))
@@ -1094,7 +1095,7 @@ namespace SyroMex
                     if (this.pageNbr >= (this.totalItemCount - 1) / this.pageSize) 
                         this.next.Enabled = false;
 
-                    this.pager.Text = "<span style='"+this.pagerTextStyle+"'>  "+ this.pageCaption+" " + (this.pageNbr+1) + " " + this.pageCaptionOf + " " + ((this.totalItemCount - 1) / this.pageSize + 1) + "&nbsp;</span>";
+                    this.pager.Text = "<span style='"+HttpUtility.HtmlAttributeEncode(this.pagerTextStyle)+"'>  "+ HttpUtility.HtmlEncode(this.pageCaption)+" " + (this.pageNbr+1) + " " + HttpUtility.HtmlEncode(this.pageCaptionOf) + " " + ((this.totalItemCount - 1) / this.pageSize + 1) + "&nbsp;</span>";
                 } else {
                     this.prev.Visible = false;
                     this.pager.Visible = false;
@@ -1160,8 +1161,8 @@ namespace SyroMex
 
             bool createdDiv = false;
             if (this.addNewItem && this.isListAuthor) {
-                string command = "javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'"+ this.newItemURL +"', title:'"+this.addNewItemCaption+"', dialogReturnValueCallback: function(dialogResult){SP.UI.ModalDialog.RefreshPage(dialogResult)}})}tdql1();\"";
-                writer.Write("<div style='margin-bottom:6px'><a class='ms-addnew' ID='idHomePageNewLink' href='#' onclick=\""+command+"><span style='font-size:18px'>+</span>&nbsp;"+this.addNewItemCaption+"..</a>");
+                string command = "javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'"+ this.newItemURL +"', title:'"+HttpUtility.HtmlAttributeEncode(SPHttpUtility.EcmaScriptStringLiteralEncode(this.addNewItemCaption))+"', dialogReturnValueCallback: function(dialogResult){SP.UI.ModalDialog.RefreshPage(dialogResult)}})}tdql1();\"";
+                writer.Write("<div style='margin-bottom:6px'><a class='ms-addnew' ID='idHomePageNewLink' href='#' onclick=\""+command+"><span style='font-size:18px'>+</span>&nbsp;"+HttpUtility.HtmlEncode(this.addNewItemCaption)+"..</a>");
                 createdDiv = true;
             }
 
@@ -1295,7 +1296,7 @@ namespace SyroMex
             this.cssStyle += " .AELIbackdrop {position:relative;width:100%;height:120px;padding:0} .AELImonth {font-size:14px;text-transform:uppercase} .AELIday {font-size:22px;font-weight:600;line-height:19px}";
             this.cssStyle += " .AELImessage {position:absolute;right:15px;bottom:5px;padding:2px 8px 2px 8px;color:white;background:gray}";
             this.cssStyle += " #notificationArea {position:static;width:125px;margin:0 auto}";
-            writer.Write("<style>.AELIbody {color:#444} .AELIbody P {margin:0 0 4px 0 !important} .AELink {color:inherit !important} " +this.cssStyle+"</style>");
+            writer.Write("<style>.AELIbody {color:#444} .AELIbody P {margin:0 0 4px 0 !important} .AELink {color:inherit !important} " +this.cssStyle.Replace("</","<\\/")+"</style>");
             if (this.lic != "")
                 writer.Write("<div style='clear:both'>"+this.lic+"</div>");
             if (this.isSPFx) {

@@ -15,15 +15,15 @@ namespace SyroMex.Tests
     public class ExampleSite : IDisposable
     {
         public const string Url = "http://127.0.0.1:8080/Default.aspx";
+        public string Root = AppContext.BaseDirectory;
         private Process start;
         private HttpClient http = new HttpClient();
 
         public ExampleSite()
         {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "example", "start")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            this.start = Process.Start(new ProcessStartInfo("bash", Path.Combine(root, "example", "start")) { RedirectStandardOutput = true });
+            while (!File.Exists(Path.Combine(this.Root, "example", "start")))
+                this.Root = Path.GetDirectoryName(this.Root.TrimEnd('/'));
+            this.start = Process.Start(new ProcessStartInfo("bash", Path.Combine(this.Root, "example", "start")) { RedirectStandardOutput = true });
             this.start.OutputDataReceived += (sender, e) => { };
             this.start.BeginOutputReadLine();
             this.http.Timeout = TimeSpan.FromSeconds(180);

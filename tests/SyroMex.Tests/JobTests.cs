@@ -26,6 +26,7 @@ namespace SyroMex.Tests
             Assert.Contains("function AEEMRefreshCallback(dialogResult, returnValue)", page);
             Assert.Contains("<style>.AELIEventManager {color:red}</style>", page);
             Assert.Contains("<style>.AELIbody {color:#444}", page);
+            Assert.Contains("<style>.x:after{content:'<\\/style>'}</style>", this.site.Get("?wpcss=.x:after{content:'</style>'}"));
         }
 
         [Fact]
@@ -37,9 +38,11 @@ namespace SyroMex.Tests
         [Fact]
         public void J3_TakesOptions()
         {
-            string page = this.site.Get("?aetrace=1&options=header=<h2>Hi</h2>|empty|wpclass=Mine|css=.x{color:red}");
-            Assert.Contains("<div id=\"EventManager\" class=\"Mine\"><h2>Hi</h2>", page);
+            string page = this.site.Get("?aetrace=1&pagesize=2&options=header=<h2>Hi</h2>|empty|wpclass=Mine|css=.x{color:red}|pagertextstyle=font-family:'Segoe UI'");
+            Assert.Contains("<div id=\"EventManager\" class=\"Mine\">&lt;h2&gt;Hi&lt;/h2&gt;", page);
+            Assert.Contains("<li>Option header=&lt;h2&gt;Hi&lt;/h2&gt;", page);
             Assert.Contains("<li>Option empty=<li>", page);
+            Assert.Contains("<span style='font-family:&#39;Segoe UI&#39;'>", page);
             Assert.Matches("<style>\\.AELIbody [^<]*\\.x\\{color:red\\}", page);
         }
 
@@ -60,8 +63,8 @@ namespace SyroMex.Tests
         [Fact]
         public void SearchBoxSyntax_TitleCaptionDefaultWidthHiddenAndNoBlank()
         {
-            string page = this.site.Get("?searchbox=Title|Event title=Party:120;@Category/noblank;$Free/title=Find events");
-            Assert.Contains("<p class=AELIsearch style='padding:3px;margin-top:5px;margin-bottom:4px;text-align:right'><span class=AELItitle style='float:left;font-size:17px'>Find events</span>", page);
+            string page = this.site.Get("?searchbox=Title|Event title=Party:120;@Category/noblank;$Free/title=Find <events>");
+            Assert.Contains("<p class=AELIsearch style='padding:3px;margin-top:5px;margin-bottom:4px;text-align:right'><span class=AELItitle style='float:left;font-size:17px'>Find &lt;events&gt;</span>", page);
             Assert.Contains("<span>Event title:&nbsp;</span><input type=\"text\" value=\"Party\"", page);
             Assert.Contains("style=\"width:120px;\"", page);
             Assert.Contains("<span>&nbsp;&nbsp;Category:&nbsp;</span><select", page);
@@ -87,6 +90,9 @@ namespace SyroMex.Tests
             page = this.site.PostBack("?view=A;B|Caption B", page, "EventManager", "AELITab_B");
             Assert.Contains("#AELItabEventManager_B {background:#0078d7 !important;color:white !important}", page);
             Assert.Contains("#AELItabEventManager_A {background:#0078d7", this.site.Get("?view=A;B&tab=A"));
+            page = this.site.Get("?view=A;Bob's|Bob's <view>&tab=B</style>");
+            Assert.Contains("__doPostBack('EventManager', 'AELITab_Bob\\u0027s');javascript:return false;\">Bob&#39;s &lt;view&gt;</td>", page);
+            Assert.Contains("#AELItabEventManager_B<\\/style> {", page);
         }
 
         [Fact]
@@ -112,6 +118,7 @@ namespace SyroMex.Tests
             Assert.Contains("TEMPLATE=<b>{Title}</b> [update]", page);
             Assert.Contains("<script language='javascript' src='/_layouts/15/images/SyroMex/AEUpdate.js'></script>", page);
             Assert.Contains("Template File not found: \\Features\\SyroMex\\nothere.txt", this.site.Get("?template=nothere.txt"));
+            Assert.Contains("Template File not found", this.site.Get("?template=../.." + this.site.Root + "/example/testdata/template.txt"));
         }
 
         [Fact]
@@ -130,7 +137,9 @@ namespace SyroMex.Tests
             Assert.Contains("showModalDialog({url:'http://127.0.0.1:8080/Lists/AEEvents/NewForm.aspx', title:'Add new event'", page);
             Assert.Contains("&nbsp;Add new event..</a>", page);
             Assert.DoesNotContain("ms-addnew", this.site.Get("?addnew=no"));
-            Assert.Contains("&nbsp;New meeting..</a>", this.site.Get("?options=addnew=New meeting"));
+            page = this.site.Get("?options=addnew=Tom's meeting");
+            Assert.Contains("title:'Tom\\u0027s meeting'", page);
+            Assert.Contains("&nbsp;Tom&#39;s meeting..</a>", page);
         }
 
         [Fact]
