@@ -15,7 +15,7 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J1_ShowsThePart()
+        public void ShowsThePart()
         {
             string page = this.site.Get("?wpcss=color:red");
             Assert.Contains("<div id=\"EventManager\" class=\"AEEM AEWebpart AELIEventManager\">", page);
@@ -30,13 +30,13 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J2_DisablesThePart()
+        public void DisablesThePart()
         {
             Assert.Contains("<div id=\"EventManager\" class=\"\"></div>", this.site.Get("?AEdisabled=1"));
         }
 
         [Fact]
-        public void J3_TakesOptions()
+        public void TakesOptions()
         {
             string page = this.site.Get("?aetrace=1&pagesize=2&options=header=<h2>Hi</h2>|empty|wpclass=Mine|css=.x{color:red}|pagertextstyle=font-family:'Segoe UI'");
             Assert.Contains("<div id=\"EventManager\" class=\"Mine\">&lt;h2&gt;Hi&lt;/h2&gt;", page);
@@ -47,7 +47,7 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J4_ShowsTheSearchBoxAndPostsItBack()
+        public void ShowsTheSearchBoxAndPostsItBack()
         {
             string query = "?aetrace=1&searchbox=Title;@Category;%23EventDate&Title=abc";
             string page = this.site.Get(query);
@@ -72,7 +72,7 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J5_FiltersTheItemFromTheUrl()
+        public void FiltersTheItemFromTheUrl()
         {
             Assert.Contains("<li>UsesID=True", this.site.Get("?aetrace=1&searchbox=ID={id}&ID=7"));
             string page = this.site.Get("?aetrace=1&searchbox=Category={cat}&cat=Social");
@@ -81,7 +81,7 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J6_ShowsViewTabsAndMarksTheClickedOne()
+        public void ShowsViewTabsAndMarksTheClickedOne()
         {
             string page = this.site.Get("?view=A;B|Caption B");
             Assert.Contains("<td id='AELItabEventManager_A'", page);
@@ -96,7 +96,7 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J7_PagesThroughTheCalendar()
+        public void PagesThroughTheCalendar()
         {
             string page = this.site.Get("?pagesize=2");
             Assert.Contains("Page 1 of 3", page);
@@ -112,7 +112,7 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J8_ReadsTheTemplateFile()
+        public void ReadsTheTemplateFile()
         {
             string page = this.site.Get("?aetrace=1&template=http://127.0.0.1:8080/testdata/template.txt");
             Assert.Contains("TEMPLATE=<b>{Title}</b> [update]", page);
@@ -122,7 +122,7 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J9_OffersTheTemplateEditor()
+        public void OffersTheTemplateEditor()
         {
             string page = this.site.Get("");
             Assert.Matches("function saveAEEditTemplateDialog\\d+\\(prop\\) \\{\\n  var rc = 'AELIEventManager' \\+ document.getElementById\\('AELStex'\\).value;", page);
@@ -131,7 +131,7 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J10_AddsANewItem()
+        public void AddsANewItem()
         {
             string page = this.site.Get("");
             Assert.Contains("showModalDialog({url:'http://127.0.0.1:8080/Lists/AEEvents/NewForm.aspx', title:'Add new event'", page);
@@ -143,27 +143,27 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J11_ReloadsThePage()
+        public void ReloadsThePage()
         {
             Assert.Matches("setTimeout\\(\"AELIpageReload\\d+\\(\\);\",30000\\);", this.site.Get("?options=refresh=30"));
         }
 
         [Fact]
-        public void J12_SizesTheParentFrame()
+        public void SizesTheParentFrame()
         {
             Assert.Contains("window.parent.document.getElementById('AEIF_x\\u0027y').height='500'", this.site.Get("?ifr=x'y&h=500"));
             Assert.Contains("window.parent.document.getElementById('AEIF_NAME').height = ifh", this.site.Get("?ifr=NAME"));
         }
 
         [Fact]
-        public void J13_ShowsTheEvaluationNoticeAsATile()
+        public void ShowsTheEvaluationNoticeAsATile()
         {
             Assert.Contains("Evaluation Version", this.site.Get("?wp=1"));
             Assert.DoesNotContain("Evaluation Version", this.site.Get(""));
         }
 
         [Fact]
-        public void J14_Traces()
+        public void Traces()
         {
             Assert.Contains("<ul style='font:8pt Consolas;color:black;background-color:#ffffcc;padding-left:1.5em;text-align:left;clear:both'><li>", this.site.Get("?aetrace=1"));
             string page = this.site.Get("?options=trace=2");
@@ -172,13 +172,13 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J15_ReceivesTheConnectedField()
+        public void ReceivesTheConnectedField()
         {
             Assert.Contains("<li>Value received=hello", this.site.Get("?aetrace=1&field=hello"));
         }
 
         [Fact]
-        public void J16_GivesTheFilterProviderItsParameters()
+        public void GivesTheFilterProviderItsParameters()
         {
             string page = this.site.Get("");
             Assert.Equal(20, Regex.Matches(page, "<li>Filter Value \\{\\d+\\}</li>").Count);
@@ -187,7 +187,7 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J17_ShowsTheEditorPart()
+        public void ShowsTheEditorPart()
         {
             string page = this.site.Get("");
             Assert.Contains("<div id=\"EventManager_editorPart\" class=\"ToolPane\">Event Manager<br>&copy; 2025", page);
@@ -195,7 +195,7 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J18_ShowsTabsByColumn()
+        public void ShowsTabsByColumn()
         {
             string page = this.site.Get("?options=tabs=Category|tabcolor=red|tableheader=A;B");
             Assert.Matches("<div class='tabsetAELI\\d+'><div class='tab-panelsAELI\\d+'></div></div>", page);
@@ -203,7 +203,7 @@ namespace SyroMex.Tests
         }
 
         [Fact]
-        public void J19_LocalizesTheSearchButton()
+        public void LocalizesTheSearchButton()
         {
             Assert.Contains("value=\" Suchen \"", this.site.Get("?localization=Suchen;Abmelden&searchbox=Title;Location"));
         }
