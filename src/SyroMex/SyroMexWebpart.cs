@@ -570,10 +570,10 @@ namespace SyroMex
                         break;
                     case "pageof":
                         this.pageCaption =value;
-                        int colon = this.pageCaption.IndexOf(",");
-                        if (colon>0) {
-                            this.pageCaptionOf = this.pageCaption.Substring(colon+1);
-                            this.pageCaption = this.pageCaption.Substring(0,colon);
+                        int comma = this.pageCaption.IndexOf(",");
+                        if (comma>0) {
+                            this.pageCaptionOf = this.pageCaption.Substring(comma+1);
+                            this.pageCaption = this.pageCaption.Substring(0,comma);
                         }
                         break;
                     case "ratinglabel":
