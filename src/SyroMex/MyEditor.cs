@@ -20,7 +20,7 @@ namespace SyroMex
             writer.Write("Event Manager");
             writer.Write("<br>&copy; 2025 <a href='http://www.vendor.example/sharepoint' title='Northwind Software Sharepoint Homepage'>NORTHWIND SOFTWARE</a>");
 
-            writer.Write("<br><span style='color:gray'>Version 1.0.19</span>&nbsp;");
+            writer.Write("<br><span style='color:gray'>Version " + SyroMexWebpart.version + "</span>&nbsp;");
             writer.Write("<a href='http://www.vendor.example/apps/page.asp?Q=5852' target=_blank>(Details..)</a>");
             
              // License Info

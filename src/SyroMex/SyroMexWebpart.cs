@@ -228,12 +228,12 @@ namespace SyroMex
         private static int listItemsInstanceCounter = 0;
         private bool trace = false;
         private string[] sFilter;
-        private System.Web.UI.WebControls.TextBox[] tbox = new TextBox[20];
-        private System.Web.UI.WebControls.DropDownList[] combo = new DropDownList[20];
+        private System.Web.UI.WebControls.TextBox[] tbox = new TextBox[FilterNumber];
+        private System.Web.UI.WebControls.DropDownList[] combo = new DropDownList[FilterNumber];
         private System.Collections.ArrayList comboValues = new System.Collections.ArrayList();
-        private bool[] comboIsLookup = new bool[20];
+        private bool[] comboIsLookup = new bool[FilterNumber];
         private bool[] comboNoBlank = new bool[30];
-        private Microsoft.SharePoint.WebControls.DateTimeControl[] dtc = new Microsoft.SharePoint.WebControls.DateTimeControl[20];
+        private Microsoft.SharePoint.WebControls.DateTimeControl[] dtc = new Microsoft.SharePoint.WebControls.DateTimeControl[FilterNumber];
         private System.Web.UI.WebControls.Button FilterButton;
         private bool isListAuthor = false;
         private bool usesID = false;
@@ -381,7 +381,7 @@ namespace SyroMex
                 List<ConsumerParameter> parameters = new List<ConsumerParameter>();
                 for (int i=1;i<=FilterNumber;i++)
                 {
-                    parameters.Add(new ConsumerParameter("Filter Value {"+i+"}", ConsumerParameterCapabilities.SupportsMultipleValues 
+                    parameters.Add(new ConsumerParameter(FilterNamePrefix+"{"+i+"}", ConsumerParameterCapabilities.SupportsMultipleValues 
                                                                                | ConsumerParameterCapabilities.SupportsSingleValue
                                                                                | ConsumerParameterCapabilities.SupportsAllValue));
                 }
