@@ -393,16 +393,11 @@ namespace SyroMex
 		private void LogEvent(string message)
 		{
 			if (this.logging) {
-                SPSecurity.CodeToRunElevated codeToRunElevated = null;
-				if (codeToRunElevated == null)
-				{
-					codeToRunElevated = delegate {
-						var file = new StreamWriter(this.logPath + "\\aelog.txt", true);
-                        file.WriteLine(DateTime.Now.ToLongTimeString() + "|" + this.wpInstance + ":" + message);
-						file.Close();
-					};
-				}
-				SPSecurity.RunWithElevatedPrivileges(codeToRunElevated);
+				SPSecurity.RunWithElevatedPrivileges(delegate {
+					var file = new StreamWriter(this.logPath + "\\aelog.txt", true);
+					file.WriteLine(DateTime.Now.ToLongTimeString() + "|" + this.wpInstance + ":" + message);
+					file.Close();
+				});
 			}
 		}
 
@@ -897,12 +892,11 @@ namespace SyroMex
                         } else if (s.StartsWith("#")) {
                             hasFilter = true;
                             this.dtc[j] = new Microsoft.SharePoint.WebControls.DateTimeControl();
-                            this.dtc[j].ID = "AELIdtc" + j;
-					        ((Control)this.dtc[j]).ID = "AELI" + this.ID + "dtc" + j;
+					        this.dtc[j].ID = "AELI" + this.ID + "dtc" + j;
 					        this.dtc[j].LocaleId = SPContext.Current.Web.Locale.LCID;
 					        this.dtc[j].DateOnly = true;
-					        ((Control)this.dtc[j]).EnableViewState = false;
-					        this.Controls.Add((Control)this.dtc[j]);
+					        this.dtc[j].EnableViewState = false;
+					        this.Controls.Add(this.dtc[j]);
                         } else {
 					        hasFilter = true;
 					        this.tbox[j] = new TextBox();
@@ -1270,10 +1264,8 @@ namespace SyroMex
                         else
                             writer.Write("<div style='margin-bottom:6px'>");
                         string content = "<textarea id=squotAELStexsquot rows=40 cols=110 style=squotfont:12px Consolas;background:#f0f0f0;border:nonesquot>";
-                        string pc = "";
-                        string edit = "";
-                        pc = content + this._Template.Replace("'","squot").Replace("\"","&quot;") + "</textarea>";
-                        edit = "onclick=\"javascript:openAEEditTemplateDialog"+wpInstance+"('" + pc + "','Edit Template','Template');\" href='#'>";
+                        string pc = content + this._Template.Replace("'","squot").Replace("\"","&quot;") + "</textarea>";
+                        string edit = "onclick=\"javascript:openAEEditTemplateDialog"+wpInstance+"('" + pc + "','Edit Template','Template');\" href='#'>";
                         writer.Write("<a style='color:#666' class=AELIEditButton "+edit + "&nbsp;<img src='" + this.imagePath + "SyroMex/edittemplate.gif' border=0 title='Edit template..'>&nbsp;Edit Template</a>");
                         writer.Write("</div>");
                         this.cssStyle =  ".AELSsave:hover {background:#e6f2fa} "+this.cssStyle;
