@@ -1155,7 +1155,7 @@ namespace SyroMex
 
             bool createdDiv = false;
             if (this.addNewItem && this.isListAuthor) {
-                string command = "javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'"+ this.newItemURL +"', title:'"+HttpUtility.HtmlAttributeEncode(SPHttpUtility.EcmaScriptStringLiteralEncode(this.addNewItemCaption))+"', dialogReturnValueCallback: function(dialogResult){SP.UI.ModalDialog.RefreshPage(dialogResult)}})}tdql1();\"";
+                string command = "javascript:function openAELINewItemDialog(){SP.UI.ModalDialog.showModalDialog({url:'"+ this.newItemURL +"', title:'"+HttpUtility.HtmlAttributeEncode(SPHttpUtility.EcmaScriptStringLiteralEncode(this.addNewItemCaption))+"', dialogReturnValueCallback: function(dialogResult){SP.UI.ModalDialog.RefreshPage(dialogResult)}})}openAELINewItemDialog();\"";
                 writer.Write("<div style='margin-bottom:6px'><a class='ms-addnew' ID='idHomePageNewLink' href='#' onclick=\""+command+"><span style='font-size:18px'>+</span>&nbsp;"+HttpUtility.HtmlEncode(this.addNewItemCaption)+"..</a>");
                 createdDiv = true;
             }
