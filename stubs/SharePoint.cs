@@ -114,7 +114,7 @@ namespace Microsoft.SharePoint
             string path = new Uri(new Uri(this.Url + "/"), url).AbsolutePath.Substring(HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/').Length);
             string file = Path.GetFullPath(Path.Combine(this.Folder, Uri.UnescapeDataString(path).TrimStart('/').Replace('\\', '/')));
             // A file of the web lies in its folder; any other path names no file of it.
-            return new SPFile(file.StartsWith(Path.GetFullPath(this.Folder)) ? file : "");
+            return new SPFile(file.StartsWith(Path.GetFullPath(this.Folder + "/")) ? file : "");
         }
 
         public void Dispose()
